@@ -5,5 +5,10 @@ namespace UiPath.Studio.App.Desktop.Controls;
 
 public class BusyIndicator : ProgressBar
 {
-    public BusyIndicator() => IsIndeterminate = true;
+    public BusyIndicator()
+    {
+        IsIndeterminate = true;
+        Width = 200;
+        Height = 10;
+    }
 }
