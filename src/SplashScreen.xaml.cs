@@ -25,7 +25,7 @@ public partial class SplashWindow : Window
         try { _singleInstanceMutex = new Mutex(false, MutexName, out mutexCreated); } catch (Exception e) { e.Trace(); mutexCreated = true; }
         if (!mutexCreated)
         {
-            Close();
+            Environment.Exit(0);
             return;
         }
 
@@ -72,7 +72,7 @@ public partial class SplashWindow : Window
         var arguments = Environment.GetCommandLineArgs();
         for (var index = 1; index < arguments.Length; index += 2)
         {
-            dictionary.Add(arguments[index], arguments.Length > index + 1 ? arguments[index + 1] : string.Empty);
+            dictionary[arguments[index]] = arguments.Length > index + 1 ? arguments[index + 1] : string.Empty;
         }
 
         return dictionary;
